@@ -2,7 +2,6 @@ using Autodesk.Revit.DB;
 
 using Zenvavan.TalvaVel.Tools.Model;
 using Zenvavan.TalvaVel.Tools.Model.Parameter;
-using Zenvavan.TalvaVel.Tools.Setting.Model.Param;
 using Zenvavan.Service;
 
 using System.Collections.Generic;

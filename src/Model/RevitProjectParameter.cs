@@ -2,6 +2,7 @@ using System;
 using System.Windows;
 using Autodesk.Revit.ApplicationServices;
 using Autodesk.Revit.DB;
+using Application = Autodesk.Revit.ApplicationServices.Application;
 
 namespace Zenvavan.TalvaVel.Tools.Setting.Model
 {

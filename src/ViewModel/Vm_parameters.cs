@@ -14,7 +14,7 @@ namespace Zenvavan.TalvaVel.Tools.Setting.ViewModel {
     public abstract class Vm_parameters : ViewModelBase {
         internal IOperator pool = new Operator();
         internal bool isParamsNotExist = true;
-        internal Model.DataArea data;
+        internal DataArea data;
         public CachedDocs.Documents Docs { get; protected internal set; }
 
         public abstract void Initialize(CachedDocs.Documents docs);

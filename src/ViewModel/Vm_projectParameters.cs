@@ -13,7 +13,6 @@ using Zenvavan.TalvaVel.Tools.Model.Parameter;
 using Zenvavan.TalvaVel.Tools.Properties;
 using Zenvavan.TalvaVel.Tools.Setting.Load;
 using Zenvavan.TalvaVel.Tools.Setting.Model;
-using Zenvavan.TalvaVel.Tools.ViewModel;
 using Zenvavan.Service;
 using GalaSoft.MvvmLight.CommandWpf;
 using GalaSoft.MvvmLight.Messaging;
