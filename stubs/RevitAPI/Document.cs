@@ -69,7 +69,7 @@ namespace Autodesk.Revit.DB
             CurrentTransaction().Undo.Add(undo);
         }
 
-        Frame CurrentTransaction()
+        internal Frame CurrentTransaction()
         {
             if (frames.Count == 0 || frames.Peek().IsGroup)
                 throw new InvalidOperationException("Attempt to modify the model outside of a transaction.");
@@ -77,8 +77,6 @@ namespace Autodesk.Revit.DB
         }
 
         internal void Begin(bool isGroup) => frames.Push(new Frame { IsGroup = isGroup });
-
-        internal Frame Current => frames.Peek();
 
         internal void End(bool commit)
         {
@@ -126,7 +124,7 @@ namespace Autodesk.Revit.DB
         public TransactionStatus Commit()
         {
             if (!open) throw new InvalidOperationException("The transaction has not been started.");
-            var failures = doc.Current.Failures;
+            var failures = doc.CurrentTransaction().Failures;
             if (failures.Count > 0 && options.Preprocessor != null)
             {
                 var result = options.Preprocessor.PreprocessFailures(new FailuresAccessor(failures));

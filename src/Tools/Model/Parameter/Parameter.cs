@@ -126,8 +126,6 @@ namespace Zenvavan.TalvaVel.Tools.Model.Parameter
         {
             var copy = parameter.NewInstance();
             copy.nameUI = parameter.nameUI;
-            copy.isReadOnly = parameter.isReadOnly;
-            copy.LinkedBuiltInParameter = parameter.LinkedBuiltInParameter;
             copy.bics = parameter.bics.ToList();
             copy.Order = parameter.Order;
             foreach (var category in parameter.Collection) copy.Collection.Add(category);
