@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using Autodesk.Revit.DB;
 using GalaSoft.MvvmLight;
 using Zenvavan.TalvaVel.Tools.Model;
@@ -24,8 +25,8 @@ namespace Zenvavan.TalvaVel.Tools.Setting.Model
             // elevation shows as 3.00, then 3.0.
             var v1 = Util.FootToMm(viewPlan.GenLevel.Elevation / 1000);
             // Values within a millionth of zero show as 0.00, so a tiny negative rounding error
-            // never shows as -0.00; commas become dots whatever the culture.
-            var result = (v1 > -0.000001 && v1 < 0.000001) ? "0.00" : v1.ToString("N2").Replace(',', '.');
+            // never shows as -0.00; the text is invariant, with a dot and no group separators.
+            var result = (v1 > -0.000001 && v1 < 0.000001) ? "0.00" : v1.ToString("N2", CultureInfo.InvariantCulture).Replace(",", string.Empty);
             // Only one trailing zero is dropped: 0.00 becomes 0.0 and 12.50 becomes 12.5.
             Elevation = result.Last() == '0' ? result.Substring(0, result.Length - 1) : result;
         }
@@ -37,7 +38,7 @@ namespace Zenvavan.TalvaVel.Tools.Setting.Model
             IsViewPlan = false;
             IsLevel = true;            
             var v1 = Util.FootToMm(level.Elevation / 1000);
-            var result = (v1 > -0.000001 && v1 < 0.000001) ? "0.00" : v1.ToString("N2").Replace(',', '.');
+            var result = (v1 > -0.000001 && v1 < 0.000001) ? "0.00" : v1.ToString("N2", CultureInfo.InvariantCulture).Replace(",", string.Empty);
             Elevation = result.Last() == '0' ? result.Substring(0, result.Length - 1) : result;
         }
         #region Properties

@@ -66,7 +66,7 @@ namespace Zenvavan.TalvaVel.Tools.Setting.Model
                     ListOfParameters.Get.ApartmentNumber,
                     Parameter.Copy(ListOfParameters.Get.OldFloorElevation,true),//标高1
                     ListOfParameters.Get.OptionalHeightLevel,//标高2
-                    ListOfParameters.Get.RoomCategoryBefore,
+                    Parameter.Copy(ListOfParameters.Get.RoomCategoryBefore,true),
                     ListOfParameters.Get.RoomCodeBefore,
                     ListOfParameters.Get.RoomCodeRenewed
                 };
@@ -91,8 +91,8 @@ namespace Zenvavan.TalvaVel.Tools.Setting.Model
                     }
                     else if (e.Guid == ListOfParameters.Get.RoomCategoryBefore.Guid)
                     {
-                        // RoomCategoryBefore is not copied here, so this display name stays on the
-                        // shared instance after the call.
+                        // RoomCategoryBefore is copied here, so this display name does not reach
+                        // the shared instance that the other sets list.
                         e.NameUI = "Demolition Source Code";
                     }
                     e.bics = new BuiltInCategory[] { BuiltInCategory.OST_Areas };

@@ -5,6 +5,7 @@ using Zenvavan.TalvaVel.Tools.Model.Parameter;
 using Zenvavan.Service;
 
 using System.Collections.Generic;
+using System.Linq;
 
 using static Zenvavan.TalvaVel.Tools.Localization.MyAppResource;
 using Parameter = Zenvavan.TalvaVel.Tools.Model.Parameter.Parameter;
@@ -30,9 +31,9 @@ namespace Zenvavan.TalvaVel.Tools.Setting.Model {
             List<Parameter> lstResult = new List<Parameter>();
             // Only plan views are read. Any other element gets an empty list.
             if (el is ViewPlan plan) {
-                // This is the same list object as Parameters, not a copy. Values read below are
-                // stored in the cached set and returned with it.
-                lstResult = Parameters;
+                // Each call reads into its own copies, so a list returned for one plan keeps its
+                // values and the cached set is left as it is.
+                lstResult = Parameters.Select(e => Parameter.Copy(e)).ToList();
                 foreach (Parameter par in lstResult) {
 
                     Autodesk.Revit.DB.Parameter p = Utility.GetParameter2(el, par.Guid);
@@ -40,8 +41,8 @@ namespace Zenvavan.TalvaVel.Tools.Setting.Model {
                         par.GetStringValue(p);
                     } else {
                         // A parameter missing by GUID is read from the built-in album sheet number
-                        // only if it is a ParameterCached. Any other parameter keeps whatever
-                        // value it held before.
+                        // only if it is a ParameterCached. Any other parameter is left without a
+                        // value.
                         if (par is ParameterCached) {
                             par.GetStringValue(plan.get_Parameter(BuiltInParameter.PLAN_ALBUM_SHEET_NUMBER));
                         }

@@ -113,6 +113,8 @@ namespace Zenvavan.TalvaVel.Tools.Setting.Model
             {
                 if (ShowError)
                 {
+                    if (olddefinitionFile != null)
+                        App.SharedParametersFilename = olddefinitionFile.Filename;
                     MessageBox.Show($"{e.GetBaseException()}\n{e.StackTrace}\n{e.Message}");
                     return false;
                 }
@@ -120,8 +122,7 @@ namespace Zenvavan.TalvaVel.Tools.Setting.Model
                 {
                     if (olddefinitionFile != null)
                         App.SharedParametersFilename = olddefinitionFile.Filename;
-                    // With ShowError off, a failure reports true, the same as success.
-                    return true;
+                    return false;
                 }
             }
         }

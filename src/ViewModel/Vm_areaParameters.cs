@@ -277,12 +277,12 @@ namespace Zenvavan.TalvaVel.Tools.Setting.ViewModel
                     // millimetres, then to metres. Example: 10 ft gives 3048 mm, which gives
                     // 3.048, shown as "3.05".
                     var val = Util.FootToMm(par.AsDouble()) * 0.001;
-                    var str = val.ToString("N2");
+                    var str = val.ToString("N2", System.Globalization.CultureInfo.InvariantCulture);
 
-                    // Rebuilds the number with a '.' decimal separator regardless of culture, then
-                    // strips the group separators. Example: 12.3456 m formats as "12.35" and stays
-                    // "12.35". In a comma-decimal culture, "1 234,57" becomes "1 234.57". This
-                    // assumes "N2" always ends in a separator plus two digits.
+                    // Formatted invariantly, then rebuilt with a '.' decimal separator and the
+                    // group separators stripped. Example: 12.3456 m formats as "12.35" and stays
+                    // "12.35"; "1,234.57" becomes "1234.57" in any culture. This assumes "N2"
+                    // always ends in a separator plus two digits.
                     var first = str.Substring(0, str.Length - 3);
                     var end = str.Substring(str.Length - 2);
 
@@ -295,7 +295,7 @@ namespace Zenvavan.TalvaVel.Tools.Setting.ViewModel
                     // Converts internal square feet to square metres (1 sq ft = 0.092903 m²).
                     // Example: 100 sq ft gives 9.29.
                     var val = par.AsDouble() * 0.092903;
-                    var str = val.ToString("N2");
+                    var str = val.ToString("N2", System.Globalization.CultureInfo.InvariantCulture);
 
                     var first = str.Substring(0, str.Length - 3);
                     var end = str.Substring(str.Length - 2);
@@ -499,9 +499,8 @@ namespace Zenvavan.TalvaVel.Tools.Setting.ViewModel
                 var Renewed2 = Parameters.FirstOrDefault(e => e.Guid == ListOfParameters.Get.RoomCodeRenewed.Guid);
                 if (Renewed2 != null)
                 {
-                    // Selected must be non-null here, otherwise this throws and the whole confirm
-                    // is reported as an error.
-                    Renewed2.Value = Renewed.Selected.Code;
+                    // With no category selected the code keeps the value it has.
+                    Renewed2.Value = Renewed.Selected?.Code ?? Renewed2.Value;
                 }
             }
 
@@ -511,7 +510,7 @@ namespace Zenvavan.TalvaVel.Tools.Setting.ViewModel
                 var Before2 = Parameters.FirstOrDefault(e => e.Guid == ListOfParameters.Get.RoomCodeBefore.Guid);
                 if (Before2 != null)
                 {
-                    Before2.Value = Before.Selected.Code;
+                    Before2.Value = Before.Selected?.Code ?? Before2.Value;
                 }
             }
         }

@@ -416,8 +416,8 @@ namespace Zenvavan.TalvaVel.Tools.Setting.ViewModel
                     else
                     {
                         string pathFile = string.Empty;
-                        // If the saved file has vanished and the default exists, nothing is copied
-                        // and nothing is shown.
+                        // If the saved file has vanished and the default exists, the saved path is
+                        // dropped and the default is copied as when none was saved.
                         if (!File.Exists(ToolSettings.Default.PathColor))
                         {                            
                             string userPath = Path.Combine(
@@ -429,6 +429,8 @@ namespace Zenvavan.TalvaVel.Tools.Setting.ViewModel
                                 MessageBox.Show(string.Format("Template file \"{0}\" not found. You need to reinstall the program.", ToolSettings.Default.ColorRvtName),  "Attention!");
                                 return;
                             }
+                            ToolSettings.Default.PathColor = string.Empty;
+                            SetColorCommand.Execute(null);
                         }
                         else
                         {

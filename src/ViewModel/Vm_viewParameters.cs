@@ -298,16 +298,13 @@ namespace Zenvavan.TalvaVel.Tools.Setting.ViewModel
                             
                             //собираем номера вью планов и добавляем их в список типичных
                             var count = assignedLevels.Count();
-                            // The i-th item of the selected subset is paired with
-                            // AssignedLevels[i] of the full list, so the two indexes refer to the
-                            // same level only while every earlier assigned level is selected.
                             for (int i = 0; i < count; i++)
                             {
                                 var lev = assignedLevels.ElementAt(i);
                                 if (!lev.IsEdited)
                                     numbers += nameParam.Value;
                                 else
-                                    numbers += AssignedLevels[i].NameAreaPlan;
+                                    numbers += lev.NameAreaPlan;
                                 // A comma is appended between entries, so three selected floors
                                 // give "A,B,C"; the trailing-comma trim below only matters if the
                                 // last entry added one.
@@ -412,7 +409,7 @@ namespace Zenvavan.TalvaVel.Tools.Setting.ViewModel
                                     currentData = dataCurrentView;
                                 }
 
-                                if (currentData.Parameters != null && currentData.Parameters.Count > 0)
+                                if (currentData.Parameters != null)
                                 {
                                     var param = currentData.Parameters
                                         .Where(e => e.Key == ListOfParameters.Get.CacheNameFloor.Guid)
@@ -420,10 +417,11 @@ namespace Zenvavan.TalvaVel.Tools.Setting.ViewModel
                                         .FirstOrDefault();
                                     if (param.HasValue)
                                     {
-                                        // The name is replaced only if the stored data already has
-                                        // the key; a plan without it keeps no new name here.
+                                        // The stored name is replaced; a plan without one gets it
+                                        // added.
                                         currentData.Parameters[param.Value.Key] = edited.NameAreaPlan;
                                     }
+                                    else currentData.Parameters.Add(ListOfParameters.Get.CacheNameFloor.Guid, edited.NameAreaPlan);
                                 }
 
                                 if (View.Id != edited.Element.Id)
@@ -457,7 +455,7 @@ namespace Zenvavan.TalvaVel.Tools.Setting.ViewModel
                                             if (!lev.IsEdited)
                                                 handled += name.Value;
                                             else
-                                                handled += AssignedLevels[i].NameAreaPlan;
+                                                handled += lev.NameAreaPlan;
                                             if (i + 1 < count) handled += ",";
                                         }
                                         if (!string.IsNullOrEmpty(handled))
@@ -858,15 +856,13 @@ namespace Zenvavan.TalvaVel.Tools.Setting.ViewModel
                     if (typical == null)
                     {
                         parType = ParameterType.Number;
-                        // Feet are converted to millimetres and then to metres, and the "N2" text
-                        // is rebuilt with a dot as the decimal mark and group separators dropped;
-                        // under a culture using "." with "," grouping, 12.345 m becomes "12.35",
-                        // and 1234.5 m becomes "1234.50".
+                        // Feet are converted to millimetres and then to metres, and the invariant
+                        // "N2" text is rebuilt with a dot as the decimal mark and group separators
+                        // dropped; 12.345 m becomes "12.35", and 1234.5 m becomes "1234.50".
                         var mm = Util.FootToMm(par.AsDouble()) * 0.001;
-                        var str = mm.ToString("N2");
+                        var str = mm.ToString("N2", CultureInfo.InvariantCulture);
                         // The last three characters of the "N2" string are the decimal separator
-                        // and two digits, whatever separator the culture uses, so they are split
-                        // off here and rejoined with a dot.
+                        // and two digits, so they are split off here and rejoined with a dot.
                         var value = str.Substring(0, str.Length - 3);
                         str = str.Substring(str.Length - 2);
                         value = value + "." + str;

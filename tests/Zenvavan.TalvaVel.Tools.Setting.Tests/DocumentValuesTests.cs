@@ -18,7 +18,8 @@ namespace Zenvavan.TalvaVel.Tools.Setting.Tests
         public void ViewSetReadsTheValuesStoredInAPlan()
         {
             var doc = NewDocument();
-            var plan = AreaPlan(doc, doc.Add(new AreaScheme("Gross")), "Level 1", 10);
+            var scheme = doc.Add(new AreaScheme("Gross"));
+            var plan = AreaPlan(doc, scheme, "Level 1", 10);
             var data = new DataView();
             data.Parameters[L.CacheNameFloor.Guid] = "Ground";
             InTransaction(doc, () => new Operator().RunOperation(new SetDataView(plan, data)));
@@ -30,6 +31,11 @@ namespace Zenvavan.TalvaVel.Tools.Setting.Tests
             Assert.Equal("Ground", values.Single(p => p.Guid == L.CacheNameFloor.Guid).Value);
             Assert.Equal(string.Empty, values.Single(p => p.Guid == L.CacheNumberBuilding.Guid).Value);
             Assert.Empty(set.GetParameters(plan.GenLevel));
+
+            // A list read for another plan leaves the first one's values as they were.
+            var other = set.GetParameters(AreaPlan(doc, scheme, "Level 2", 20));
+            Assert.Equal(string.Empty, other.Single(p => p.Guid == L.CacheNameFloor.Guid).Value);
+            Assert.Equal("Ground", values.Single(p => p.Guid == L.CacheNameFloor.Guid).Value);
         }
 
         [Fact]

@@ -64,6 +64,10 @@ namespace Zenvavan.TalvaVel.Tools.Setting.Tests
             Assert.False(height1.IsReadOnly);
             Assert.Equal(BuiltInParameter.INVALID, height1.LinkedBuiltInParameter);
             Assert.NotSame(L.OldFloorElevation, height1);
+            // The Jerusalem name of the demolition category stays out of the national areas.
+            Assert.Equal("Demolition Source Code", jerusalemAreas.Single(p => p.Guid == L.RoomCategoryBefore.Guid).NameUI);
+            var before = ParameterSet.GetAreaSet(ProjectType.National).Single(p => p.Guid == L.RoomCategoryBefore.Guid);
+            Assert.Equal(before.Name, before.NameUI);
 
             var telAvivViews = ParameterSet.GetViewSet(ProjectType.CC);
             var floorHeight = telAvivViews.Single(p => p.Guid == L.CacheFloorElevation.Guid);
