@@ -36,7 +36,7 @@ namespace Zenvavan.TalvaVel.Tools.Setting.Cmd {
             string sPart1 = sR.Substring(0, sR.Length - 3);
             string sPart2 = sR.Substring(sR.Length - 2, 2);
             // Group separators are removed. For example, "1,234.50" becomes "1234.50".
-            param = $"{sPart1}.{sPart2}".Replace(",", string.Empty).Replace(" ", string.Empty);
+            param = $"{sPart1}.{sPart2}".Replace(",", string.Empty);
             return Status.Run();
         }
 

@@ -111,19 +111,11 @@ namespace Zenvavan.TalvaVel.Tools.Setting.Model
             }
             catch (Exception e)
             {
+                if (olddefinitionFile != null)
+                    App.SharedParametersFilename = olddefinitionFile.Filename;
                 if (ShowError)
-                {
-                    if (olddefinitionFile != null)
-                        App.SharedParametersFilename = olddefinitionFile.Filename;
                     MessageBox.Show($"{e.GetBaseException()}\n{e.StackTrace}\n{e.Message}");
-                    return false;
-                }
-                else
-                {
-                    if (olddefinitionFile != null)
-                        App.SharedParametersFilename = olddefinitionFile.Filename;
-                    return false;
-                }
+                return false;
             }
         }
     }

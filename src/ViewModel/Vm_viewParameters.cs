@@ -411,17 +411,8 @@ namespace Zenvavan.TalvaVel.Tools.Setting.ViewModel
 
                                 if (currentData.Parameters != null)
                                 {
-                                    var param = currentData.Parameters
-                                        .Where(e => e.Key == ListOfParameters.Get.CacheNameFloor.Guid)
-                                        .Select(e => (KeyValuePair<Guid, string>?)e)
-                                        .FirstOrDefault();
-                                    if (param.HasValue)
-                                    {
-                                        // The stored name is replaced; a plan without one gets it
-                                        // added.
-                                        currentData.Parameters[param.Value.Key] = edited.NameAreaPlan;
-                                    }
-                                    else currentData.Parameters.Add(ListOfParameters.Get.CacheNameFloor.Guid, edited.NameAreaPlan);
+                                    // The stored name is replaced; a plan without one gets it added.
+                                    SetParam(currentData, ListOfParameters.Get.CacheNameFloor, edited.NameAreaPlan);
                                 }
 
                                 if (View.Id != edited.Element.Id)
