@@ -62,18 +62,18 @@ namespace Zenvavan.TalvaVel.Tools.Setting.Model
             set => Set(ref elevation, value);
         }
 
-        string name;
+        string nameLevel;
         public string NameLevel
         {
-            get { return name; }
-            set => Set(ref name, value);
+            get { return nameLevel; }
+            set => Set(ref nameLevel, value);
         }
 
-        string _name;
+        string nameAreaPlan;
         public string NameAreaPlan
         {
-            get { return _name; }
-            set => Set(ref _name, value);
+            get { return nameAreaPlan; }
+            set => Set(ref nameAreaPlan, value);
         }
 
         bool isSelect;

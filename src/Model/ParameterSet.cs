@@ -293,11 +293,11 @@ namespace Zenvavan.TalvaVel.Tools.Setting.Model
             // Each Get call also reassigns bics and Order on the shared instances, so calling
             // these again overwrites what an earlier call set.
             var areaSet = GetAreaSet(projectType);
-            var projectSet = GetViewSet(projectType);
+            var viewSet = GetViewSet(projectType);
             // Copied into a fresh list so adding the view and area parameters does not grow the
             // stored project list.
             var pSet = new List<Parameter>(GetProjectSet(projectType));
-            pSet.AddRange(projectSet);
+            pSet.AddRange(viewSet);
             pSet.AddRange(areaSet);
 
             // Parameters with the same Guid in several sets are merged; for example one in both

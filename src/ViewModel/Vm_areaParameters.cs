@@ -176,9 +176,9 @@ namespace Zenvavan.TalvaVel.Tools.Setting.ViewModel
                     View = Docs.Doc.GetElement(id) as ViewPlan;
                 });
 
-                Messenger.Default.Send<Action<List<ElementId>>>(_l =>
+                Messenger.Default.Send<Action<List<ElementId>>>(ids =>
                 {
-                    AreaIds = _l;
+                    AreaIds = ids;
                 });
 
                 // GetAreas also fills the areas field, which OkCommand later iterates when writing
@@ -190,10 +190,10 @@ namespace Zenvavan.TalvaVel.Tools.Setting.ViewModel
                 // renewed room category value.
                 Messenger.Default.Register<Parameter>(this, par =>
                 {
-                    var p3 = Parameters.FirstOrDefault(e => e.Guid == ListOfParameters.Get.RoomCategoryRenewed.Guid);
-                    if (p3 != null && par.CategoryType == CategoryType.text)
+                    var renewed = Parameters.FirstOrDefault(e => e.Guid == ListOfParameters.Get.RoomCategoryRenewed.Guid);
+                    if (renewed != null && par.CategoryType == CategoryType.text)
                     {
-                        p3.Value = par.Selected.Code;
+                        renewed.Value = par.Selected.Code;
                     }
                 });
 
@@ -341,12 +341,12 @@ namespace Zenvavan.TalvaVel.Tools.Setting.ViewModel
         /// parameters default to the entry with an empty code, and text-type parameters default to
         /// the first category.
         /// </summary>
-        public void SelectTxtCategories(IEnumerable<Category> categories, IEnumerable<Parameter> _list)
+        public void SelectTxtCategories(IEnumerable<Category> categories, IEnumerable<Parameter> parameters)
         {
             try
             {
                 if (categories.Count() <= 0) return;
-                foreach (var param in _list)
+                foreach (var param in parameters)
                 {
                     // The category objects are shared, so after this loop their Guid holds the
                     // last parameter's GUID.
@@ -476,10 +476,10 @@ namespace Zenvavan.TalvaVel.Tools.Setting.ViewModel
 
                     if (parameter == null)
                     {
-                        var shard = BaseParamSet.GetSharedParameters(Docs.Doc).FirstOrDefault(e => e.GuidValue == ListOfParameters.Get.ApartmentNumber.Guid);
-                        if (shard != null)
+                        var sharedParameter = BaseParamSet.GetSharedParameters(Docs.Doc).FirstOrDefault(e => e.GuidValue == ListOfParameters.Get.ApartmentNumber.Guid);
+                        if (sharedParameter != null)
                         {
-                            Docs.Doc.Delete(shard.Id);
+                            Docs.Doc.Delete(sharedParameter.Id);
                             BaseParamSet.SetOneParameterIntoProject(Docs.Doc, ListOfParameters.Get.ApartmentNumber,
                                 new BuiltInCategory[] { BuiltInCategory.OST_Areas }, this.data.ProjectType);
                         }
@@ -493,24 +493,24 @@ namespace Zenvavan.TalvaVel.Tools.Setting.ViewModel
         /// </summary>
         private void SetCodeValue()
         {
-            var Renewed = Parameters.FirstOrDefault(e => e.Guid == ListOfParameters.Get.RoomCategoryRenewed.Guid);
-            if (Renewed != null)
+            var categoryRenewed = Parameters.FirstOrDefault(e => e.Guid == ListOfParameters.Get.RoomCategoryRenewed.Guid);
+            if (categoryRenewed != null)
             {
-                var Renewed2 = Parameters.FirstOrDefault(e => e.Guid == ListOfParameters.Get.RoomCodeRenewed.Guid);
-                if (Renewed2 != null)
+                var codeRenewed = Parameters.FirstOrDefault(e => e.Guid == ListOfParameters.Get.RoomCodeRenewed.Guid);
+                if (codeRenewed != null)
                 {
                     // With no category selected the code keeps the value it has.
-                    Renewed2.Value = Renewed.Selected?.Code ?? Renewed2.Value;
+                    codeRenewed.Value = categoryRenewed.Selected?.Code ?? codeRenewed.Value;
                 }
             }
 
-            var Before = Parameters.FirstOrDefault(e => e.Guid == ListOfParameters.Get.RoomCategoryBefore.Guid);
-            if (Before != null)
+            var categoryBefore = Parameters.FirstOrDefault(e => e.Guid == ListOfParameters.Get.RoomCategoryBefore.Guid);
+            if (categoryBefore != null)
             {
-                var Before2 = Parameters.FirstOrDefault(e => e.Guid == ListOfParameters.Get.RoomCodeBefore.Guid);
-                if (Before2 != null)
+                var codeBefore = Parameters.FirstOrDefault(e => e.Guid == ListOfParameters.Get.RoomCodeBefore.Guid);
+                if (codeBefore != null)
                 {
-                    Before2.Value = Before.Selected?.Code ?? Before2.Value;
+                    codeBefore.Value = categoryBefore.Selected?.Code ?? codeBefore.Value;
                 }
             }
         }

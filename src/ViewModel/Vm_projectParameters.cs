@@ -249,7 +249,7 @@ namespace Zenvavan.TalvaVel.Tools.Setting.ViewModel
         /// Each non-blank line must hold at least "name;code"; extra fields are ignored. A single
         /// malformed line shows a message and returns null, discarding the whole file.
         /// </summary>
-        internal virtual List<Category> CheckTxtAndRetunCategories(string[] lines)
+        internal virtual List<Category> CheckTxtAndReturnCategories(string[] lines)
         {
             var textCategories = new List<Category>();
             foreach (var t in lines)
@@ -317,7 +317,7 @@ namespace Zenvavan.TalvaVel.Tools.Setting.ViewModel
                         string fileName = string.Empty;
                         fileName = Zenvavan.Service.Util.ChooseFileDialog(".txt", "txt file |*.txt",
                             "Select file");
-                        var textCategories = CheckTxtAndRetunCategories(File.ReadAllLines(fileName));
+                        var textCategories = CheckTxtAndReturnCategories(File.ReadAllLines(fileName));
                         // A null result from a malformed file throws here and is reported by the
                         // general catch below.
                         if (textCategories.Count() <= 0) return;
@@ -540,9 +540,9 @@ namespace Zenvavan.TalvaVel.Tools.Setting.ViewModel
                             // area-level set of the three regions.
                             foreach (var sharedParam in BaseParamSet.GetSharedParameters(Docs.Doc))
                             {
-                                var nationalSet = ParameterSet.GetAreaSet(ProjectType.National);
-                                nationalSet.AddRange(ParameterSet.GetAreaSet(ProjectType.TelAviv));
-                                nationalSet.AddRange(ParameterSet.GetAreaSet(ProjectType.Jerusalem));
+                                var areaSet = ParameterSet.GetAreaSet(ProjectType.National);
+                                areaSet.AddRange(ParameterSet.GetAreaSet(ProjectType.TelAviv));
+                                areaSet.AddRange(ParameterSet.GetAreaSet(ProjectType.Jerusalem));
 
                                 var projectSet = ParameterSet.GetProjectSet(ProjectType.National);
                                 projectSet.AddRange(ParameterSet.GetProjectSet(ProjectType.TelAviv));
@@ -552,7 +552,7 @@ namespace Zenvavan.TalvaVel.Tools.Setting.ViewModel
                                 {
                                     Docs.Doc.Delete(sharedParam.Id);
                                 }
-                                else if (nationalSet.FirstOrDefault(e => e.Guid == sharedParam.GuidValue) != null)
+                                else if (areaSet.FirstOrDefault(e => e.Guid == sharedParam.GuidValue) != null)
                                 {
                                     Docs.Doc.Delete(sharedParam.Id);
                                 }
@@ -610,7 +610,7 @@ namespace Zenvavan.TalvaVel.Tools.Setting.ViewModel
                                 if (isParamsNotExist)
                                 {
                                     BaseParamSet.SetParameterIntoProject(Docs.Doc, SelectedProjectType.Value);
-                                    pool.RunOperation((poo) =>
+                                    pool.RunOperation((op) =>
                                     {
                                         data.ProjectType = SelectedProjectType.Value;
                                     });

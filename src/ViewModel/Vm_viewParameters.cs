@@ -104,11 +104,11 @@ namespace Zenvavan.TalvaVel.Tools.Setting.ViewModel
             }
         }
 
-        private string textReame;
-        public string TextReame
+        private string textRename;
+        public string TextRename
         {
-            get { return textReame; }
-            set { Set(ref textReame, value); }
+            get { return textRename; }
+            set { Set(ref textRename, value); }
         }
 
         #endregion Properties
@@ -140,7 +140,7 @@ namespace Zenvavan.TalvaVel.Tools.Setting.ViewModel
             {
                 // Registered before Init so a message sent while the parameters are being loaded
                 // already toggles the displayed absolute height.
-                Messenger.Default.Register<bool>(this, Parameter.TypeMessegner.AbsoluteHeight,
+                Messenger.Default.Register<bool>(this, Parameter.TypeMessenger.AbsoluteHeight,
                     m=>IsShowValue = m);
 
                 Docs = docs;
@@ -395,7 +395,7 @@ namespace Zenvavan.TalvaVel.Tools.Setting.ViewModel
                             using (Transaction t = new Transaction(Docs.Doc, "RenameFloor"))
                             {
                                 t.Start();
-                                var NotEditedElements = Levels.Where(e => e.IsSelect);
+                                var selectedLevels = Levels.Where(e => e.IsSelect);
                                 DataView currentData = null;
                                 // Data of another plan is read from the model and kept in
                                 // savedPlans to be written in OkCommand; the current view edits
@@ -436,13 +436,13 @@ namespace Zenvavan.TalvaVel.Tools.Setting.ViewModel
                                     var name = Parameters.FirstOrDefault(e => e.Guid == ListOfParameters.Get.CacheNameFloor.Guid);
                                     name.Value = edited.NameAreaPlan;
 
-                                    if (NotEditedElements.Count() > 1)
+                                    if (selectedLevels.Count() > 1)
                                     {
                                         var handled = string.Empty;
-                                        var count = NotEditedElements.Count();
+                                        var count = selectedLevels.Count();
                                         for (int i = 0; i < count; i++)
                                         {
-                                            var lev = NotEditedElements.ElementAt(i);
+                                            var lev = selectedLevels.ElementAt(i);
                                             if (!lev.IsEdited)
                                                 handled += name.Value;
                                             else
@@ -779,8 +779,8 @@ namespace Zenvavan.TalvaVel.Tools.Setting.ViewModel
                     var arrayXY = GetCoordinatesXY();
                     if (arrayXY != null && vdata.Parameters != null)
                     {
-                        SetParam(vdata, ListOfParameters.Get.CacheGropupX, arrayXY.ElementAt(0));
-                        SetParam(vdata, ListOfParameters.Get.CacheGropupY, arrayXY.ElementAt(1));
+                        SetParam(vdata, ListOfParameters.Get.CacheGroupX, arrayXY.ElementAt(0));
+                        SetParam(vdata, ListOfParameters.Get.CacheGroupY, arrayXY.ElementAt(1));
                         SetParam(vdata, ListOfParameters.Get.CacheX, arrayXY.ElementAt(0));
                         SetParam(vdata, ListOfParameters.Get.CacheY, arrayXY.ElementAt(1));
                     }
@@ -788,17 +788,17 @@ namespace Zenvavan.TalvaVel.Tools.Setting.ViewModel
                 SetParam(vdata, ListOfParameters.Get.CacheNameFloor, level.NameAreaPlan);
 
                 setVData.RunOperation(new SetDataView(areaPlan, vdata));
-            }).RunOperation(poo =>
+            }).RunOperation(op =>
             {
                 // A plan already in the user list keeps its view template; only a newly listed
                 // plan gets the stored template, and only if that element exists.
                 if (data.UserAreaIds.Contains(areaPlan.Id.IntegerValue)) return;
 
                 data.UserAreaIds.Add(areaPlan.Id.IntegerValue);
-                var tempIdFromData = new ElementId(data.TemplateIdFloorPlan);
-                if (Docs.Doc.GetElement(tempIdFromData) != null)
+                var templateIdFromData = new ElementId(data.TemplateIdFloorPlan);
+                if (Docs.Doc.GetElement(templateIdFromData) != null)
                 {
-                    areaPlan.ViewTemplateId = tempIdFromData;
+                    areaPlan.ViewTemplateId = templateIdFromData;
                 }
             });
             return areaPlan;
@@ -1079,17 +1079,17 @@ namespace Zenvavan.TalvaVel.Tools.Setting.ViewModel
                     .OrderBy(e=> e.Origin.Z)
                     .ThenBy(e=> e.Name);
 
-                var density = default(IEnumerable<Autodesk.Revit.DB.Level>);
+                var projectLevels = default(IEnumerable<Autodesk.Revit.DB.Level>);
                 if (data.ProjectType == ProjectType.Mipui)
                 {
-                    density = new FilteredElementCollector(Docs.Doc).OfClass(typeof(Autodesk.Revit.DB.Level)).Cast<Autodesk.Revit.DB.Level>();
+                    projectLevels = new FilteredElementCollector(Docs.Doc).OfClass(typeof(Autodesk.Revit.DB.Level)).Cast<Autodesk.Revit.DB.Level>();
                 }
 
                 if (planAtThisAreaScheme != null && planAtThisAreaScheme.Count() > 0)
                 {
                     foreach (var p in planAtThisAreaScheme)
                     {
-                        var l = new Level(p, density)
+                        var l = new Level(p, projectLevels)
                         {
                             NameAreaPlan = GetViewPlanName(p)
                         };
@@ -1110,7 +1110,7 @@ namespace Zenvavan.TalvaVel.Tools.Setting.ViewModel
                 }
                 foreach (var level in dependLevels)
                 {
-                    var l = new Level(level, density)
+                    var l = new Level(level, projectLevels)
                     {
                         NameAreaPlan = level.Name
                     };

@@ -126,7 +126,7 @@ namespace Zenvavan.TalvaVel.Tools.Setting.Tests
             var picked = new List<Parameter>();
             var shown = new List<bool>();
             Messenger.Default.Register<Parameter>(recipient, picked.Add);
-            Messenger.Default.Register<bool>(recipient, Parameter.TypeMessegner.AbsoluteHeight, shown.Add);
+            Messenger.Default.Register<bool>(recipient, Parameter.TypeMessenger.AbsoluteHeight, shown.Add);
             try
             {
                 var category = Parameter.Copy(L.RoomCategoryRenewed);

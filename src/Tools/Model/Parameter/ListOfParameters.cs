@@ -128,10 +128,10 @@ namespace Zenvavan.TalvaVel.Tools.Model.Parameter
         public ParameterCached CacheY { get; } =
             new ParameterCached(new Guid("2ac45249-ad10-4378-9228-4dc90125f038"), "Y", ParameterType.Number);
 
-        public ParameterCached CacheGropupX { get; } =
+        public ParameterCached CacheGroupX { get; } =
             new ParameterCached(new Guid("40a4e3fc-8712-41d0-aa08-dd23a342b47f"), "Group X", ParameterType.Number);
 
-        public ParameterCached CacheGropupY { get; } =
+        public ParameterCached CacheGroupY { get; } =
             new ParameterCached(new Guid("ce857b3b-a05c-4308-9d69-790639b28d1e"), "Group Y", ParameterType.Number);
 
         public ParameterCached CacheAltitude0Level { get; } =

@@ -19,7 +19,7 @@ namespace Zenvavan.TalvaVel.Tools.Model.Parameter
         /// <summary>
         /// Tokens of the messages that a parameter sends.
         /// </summary>
-        public enum TypeMessegner
+        public enum TypeMessenger
         {
             AbsoluteHeight
         }
@@ -105,14 +105,14 @@ namespace Zenvavan.TalvaVel.Tools.Model.Parameter
 
         bool isShowValue;
         /// <summary>
-        /// Whether the absolute height is shown; a change is sent under TypeMessegner.AbsoluteHeight.
+        /// Whether the absolute height is shown; a change is sent under TypeMessenger.AbsoluteHeight.
         /// </summary>
         public bool IsShowValue
         {
             get { return isShowValue; }
             set
             {
-                if (Set(ref isShowValue, value)) Messenger.Default.Send(value, TypeMessegner.AbsoluteHeight);
+                if (Set(ref isShowValue, value)) Messenger.Default.Send(value, TypeMessenger.AbsoluteHeight);
             }
         }
 
