@@ -26,8 +26,6 @@ namespace Zenvavan.TalvaVel.Tools.Setting
 
             foreach (FailureMessageAccessor item in failureMessages)
             {
-                FailureDefinitionId id = item.GetFailureDefinitionId();
-
                 try
                 {
                     ErrorMessage = item.GetDescriptionText();

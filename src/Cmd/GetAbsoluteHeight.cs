@@ -21,7 +21,7 @@ namespace Zenvavan.TalvaVel.Tools.Setting.Cmd {
 
         public Status Set(out string param) {
             param = string.Empty;
-            Level lev = (Level)plan.GenLevel;
+            Level lev = plan.GenLevel;
             double elev = lev.get_Parameter(BuiltInParameter.LEVEL_ELEV).AsDouble();
 
             // absLevelTimes10 is divided by 1000 and added to the level elevation after FootToMm,

@@ -57,7 +57,7 @@ namespace Zenvavan.TalvaVel.Tools.Setting.Model
 					{
 						AreaName = ar.Name,
 						Element = ar,
-                        Parameters = listParForArea?
+                        Parameters = listParForArea
                         .OrderBy(e=>e.CategoryType)
                         .ThenBy(e => e.Name).ToList()
 					};

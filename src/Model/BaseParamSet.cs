@@ -127,9 +127,7 @@ namespace Zenvavan.TalvaVel.Tools.Setting.Model
                 File.Delete(fileCommon);
 
                 // Создаем новый файл
-                byte[] c;
-                UTF8Encoding temp2 = new UTF8Encoding();
-                c = temp2.GetBytes(txt);
+                var c = new UTF8Encoding().GetBytes(txt);
 
                 using (FileStream b = File.Open(fileCommon, FileMode.OpenOrCreate))
                 {
@@ -140,18 +138,13 @@ namespace Zenvavan.TalvaVel.Tools.Setting.Model
             }
             else
             {
-                if (!File.Exists(fileCommon))
-                {
-                    // Создаем новый файл
-                    byte[] c;
-                    UTF8Encoding temp2 = new UTF8Encoding();
-                    c = temp2.GetBytes(txt);
+                // Создаем новый файл
+                var c = new UTF8Encoding().GetBytes(txt);
 
-                    using (FileStream fs = File.Open(fileCommon, FileMode.OpenOrCreate))
-                    {
-                        fs.Seek(0, SeekOrigin.End);
-                        fs.Write(c, 0, c.Length);
-                    }
+                using (FileStream fs = File.Open(fileCommon, FileMode.OpenOrCreate))
+                {
+                    fs.Seek(0, SeekOrigin.End);
+                    fs.Write(c, 0, c.Length);
                 }
             }
             return fileCommon;
@@ -159,8 +152,6 @@ namespace Zenvavan.TalvaVel.Tools.Setting.Model
 
 		public static void SetParameterIntoProject(Document doc, ProjectType projectType)
 		{
-            var app = doc.Application;
-
             var pathPar = GetPathFileCommonParameters(projectType);
 
             var prs = ParameterSet.AllParametersSet(projectType);
@@ -190,15 +181,11 @@ namespace Zenvavan.TalvaVel.Tools.Setting.Model
                 }
                 catch{ }
 			}
-
-			pp = null;
 		}
 
         public static void SetOneParameterIntoProject(Document doc, Tools.Model.Parameter.Parameter par,
             ICollection<BuiltInCategory> bics, ProjectType projectType)
         {
-            var app = doc.Application;
-
             var pathPar = GetPathFileCommonParameters(projectType);
             var listAddedSharedPars = GetSharedParameters(doc)
                 .Select(e => e.GuidValue)
@@ -222,8 +209,6 @@ namespace Zenvavan.TalvaVel.Tools.Setting.Model
                 listAddedSharedPars.Add(par.Guid);
             }
             catch { }
-
-            pp = null;
 		}
     }
 }

@@ -189,22 +189,19 @@ namespace Zenvavan.TalvaVel.Tools.Setting.Model
                 };
                 int i = 1;
                 palevelT.ForEach(e => {
-                    // Casting to Parameter makes these members compare through the Parameter
-                    // type's Guid.
-                    if (e.Guid == ((Parameter)ListOfParameters.Get.CacheFloorElevation).Guid)
+                    if (e.Guid == ListOfParameters.Get.CacheFloorElevation.Guid)
                     {
                         e.NameUI = "Floor Height";
                         e.LinkedBuiltInParameter = BuiltInParameter.INVALID;
                         e.IsReadOnly = true;
                     }
-                    else if (e.Guid == ((Parameter)ListOfParameters.Get.CacheAltitude0Level).Guid)
+                    else if (e.Guid == ListOfParameters.Get.CacheAltitude0Level.Guid)
                     {
                         e.IsReadOnly = true;
                     }
-                    else if (e.Guid == ((Parameter)ListOfParameters.Get.CacheX).Guid || e.Guid == ((Parameter)ListOfParameters.Get.CacheY).Guid)
+                    else if (e.Guid == ListOfParameters.Get.CacheX.Guid || e.Guid == ListOfParameters.Get.CacheY.Guid)
                     {
-                        // Both branches give true, so CacheX and CacheY always end up read-only.
-                        e.IsReadOnly = e.Guid == ((Parameter)ListOfParameters.Get.CacheX).Guid ? true : true;
+                        e.IsReadOnly = true;
                     }
                     e.bics = new BuiltInCategory[] { BuiltInCategory.OST_Views };
                     e.Order = i++;
@@ -305,16 +302,14 @@ namespace Zenvavan.TalvaVel.Tools.Setting.Model
             var groupBy = pSet.GroupBy(x => x.Guid);
             foreach (var item in groupBy)
             {
-                var bics = from e in item select e;
-                var l = new List<BuiltInCategory>();
                 // Categories are grouped by their integer value so a category repeated across sets
                 // is kept once.
                 var b = from e in item
                         from c in e.bics
                         group c by (int)c into cg
                         select cg.First();
-                l = b.ToList();
-                foreach (var lp in bics)
+                var l = b.ToList();
+                foreach (var lp in item)
                 {
                     // Every duplicate gets the same merged list object, so the one returned below
                     // carries all categories.

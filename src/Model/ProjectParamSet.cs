@@ -57,12 +57,11 @@ namespace Zenvavan.TalvaVel.Tools.Setting.Model {
             var result = listParmAll.GroupBy(x => x.Guid);
 
             foreach (var itemGroup in result) {
-                var first = itemGroup.Select(e => e);
                 // This takes the union of categories from every parameter sharing the GUID, with
                 // duplicates removed by integer value. For example, GUID X in the view set with
                 // [Views] and in the area set with [Areas, Views] becomes [Views, Areas].
                 var allcat = itemGroup.SelectMany(e => e.bics).GroupBy(e => (int)e).Select(x => x.First()).ToList();
-                foreach (var item in first) {
+                foreach (var item in itemGroup) {
                     // Every duplicate gets the same merged list instance, so the one returned
                     // below carries all categories.
                     item.bics = allcat;

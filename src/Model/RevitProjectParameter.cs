@@ -82,10 +82,9 @@ namespace Zenvavan.TalvaVel.Tools.Setting.Model
         {
             try
             {
-                Definition def = null;
                 // An existing definition with this name is reused, so the guid argument only takes
                 // effect when the definition is new.
-                def = Group.Definitions[nameParameter];
+                Definition def = Group.Definitions[nameParameter];
                 if (def == null)
                 {
                     var type = new ExternalDefinitionCreationOptions(nameParameter, parameterType);
@@ -97,17 +96,17 @@ namespace Zenvavan.TalvaVel.Tools.Setting.Model
                 var cat = App.Create.NewCategorySet();
                 foreach (var b in buildInCategoriesId)
                 {
-                    var Categorie = Doc.Settings.Categories[b];
-                    cat.Insert(Categorie);
+                    var category = Doc.Settings.Categories[b];
+                    cat.Insert(category);
                 }
                 var inst = App.Create.NewInstanceBinding(cat);
                 // Insert returns false when the definition is already bound in the document.
-                var b1 = Doc.ParameterBindings.Insert(def, inst, builtInParameterGroup);
+                var inserted = Doc.ParameterBindings.Insert(def, inst, builtInParameterGroup);
                 // The user's file is restored after each binding, so Group must already be cached
                 // before a second call reads from the plugin's file.
                 if (olddefinitionFile != null)
                     App.SharedParametersFilename = olddefinitionFile.Filename;
-                return b1;
+                return inserted;
             }
             catch (Exception e)
             {

@@ -227,12 +227,10 @@ namespace Autodesk.Revit.DB
     {
         public FailureMessage(FailureDefinitionId id, FailureSeverity severity, string description)
         {
-            Id = id;
             Severity = severity;
             Description = description;
         }
 
-        internal FailureDefinitionId Id { get; }
         internal FailureSeverity Severity { get; }
         internal string Description { get; }
     }
@@ -242,7 +240,6 @@ namespace Autodesk.Revit.DB
         internal readonly FailureMessage Message;
         internal FailureMessageAccessor(FailureMessage message) { Message = message; }
 
-        public FailureDefinitionId GetFailureDefinitionId() => Message.Id;
         public string GetDescriptionText() => Message.Description;
         public FailureSeverity GetSeverity() => Message.Severity;
     }
