@@ -50,7 +50,7 @@ namespace Zenvavan.TalvaVel.Tools.Setting.ViewModel
                         }
                     }
                 }
-                else if (value.Count() > 0)
+                else
                 {
                     SearchCommandNew();
                 }
@@ -75,7 +75,7 @@ namespace Zenvavan.TalvaVel.Tools.Setting.ViewModel
                         }
                     }
                 }
-                else if (value.Count() > 0)
+                else
                 {
                     SearchCommandOld();
                 }
@@ -93,12 +93,9 @@ namespace Zenvavan.TalvaVel.Tools.Setting.ViewModel
                     // is left empty.
                     var categories = Parameter.Categories.Where(e => e.Name.ToLower().Contains(SearchTextNew.ToLower()));
                     p.Collection.Clear();
-                    if (categories.Count() > 0)
+                    foreach (var category in categories)
                     {
-                        foreach (var category in categories)
-                        {
-                            p.Collection.Add(category);
-                        }
+                        p.Collection.Add(category);
                     }
                 }
             }
@@ -113,12 +110,9 @@ namespace Zenvavan.TalvaVel.Tools.Setting.ViewModel
                 {
                     var categories = Parameter.Categories.Where(e => e.Name.ToLower().Contains(SearchTextOld.ToLower()));
                     p.Collection.Clear();
-                    if (categories.Count() > 0)
+                    foreach (var category in categories)
                     {
-                        foreach (var category in categories)
-                        {
-                            p.Collection.Add(category);
-                        }
+                        p.Collection.Add(category);
                     }
                 }
             }
@@ -130,11 +124,10 @@ namespace Zenvavan.TalvaVel.Tools.Setting.ViewModel
         /// </summary>
         public RelayCommand UpdateCategoriesNew => new RelayCommand(() =>
         {
-            Category selected = null;
             var p = Parameters.FirstOrDefault(e => e.Guid == ListOfParameters.Get.RoomCategoryRenewed.Guid);
             if (p != null)
             {
-                selected = p.Selected;
+                var selected = p.Selected;
                 SearchTextNew = string.Empty;
                 if (selected != null)
                 {
@@ -144,11 +137,10 @@ namespace Zenvavan.TalvaVel.Tools.Setting.ViewModel
         });
         public RelayCommand UpdateCategoriesOld => new RelayCommand(() =>
         {
-            Category selected = null;
             var p = Parameters.FirstOrDefault(e => e.Guid == ListOfParameters.Get.RoomCategoryBefore.Guid);
             if (p != null)
             {
-                selected = p.Selected;
+                var selected = p.Selected;
                 SearchTextOld = string.Empty;
                 if (selected !=null)
                 {
@@ -214,27 +206,25 @@ namespace Zenvavan.TalvaVel.Tools.Setting.ViewModel
             }
         }
         /// <summary>
-        /// Merges parameters across all selected areas by GUID. The GUID is compared as upper-case
-        /// text, so case differences still group together. Each group yields one display copy. If
-        /// all areas agree, the copy shows the shared value; if they differ, it shows null and is
+        /// Merges parameters across all selected areas by GUID. Each group yields one display copy.
+        /// If all areas agree, the copy shows the shared value; if they differ, it shows null and is
         /// flagged IsDifferentValues.
         /// </summary>
         IEnumerable<Parameter> GetCopyFromAreaParamsParameterList(IEnumerable<AreaParameter> areas)
         {
             var res = new List<Parameter>();
             var lastParams = areas.SelectMany(e => e.Parameters)
-                .GroupBy(e => new { Guid = e.Guid.ToString().ToUpper() });
+                .GroupBy(e => e.Guid);
 
             foreach (var item in lastParams)
             {
-                var par = item.Select(e => e);
-                var p = Parameter.Copy(par.FirstOrDefault());
+                var p = Parameter.Copy(item.FirstOrDefault());
 
                 // When the areas disagree, each area keeps its own current value in SavedValue. On
                 // confirm, a blank field then restores that per-area value instead of wiping it.
-                if (par.GroupBy(e => e.Value).Count() > 1)
+                if (item.GroupBy(e => e.Value).Count() > 1)
                 {
-                    foreach (var a in par)
+                    foreach (var a in item)
                     {
                         a.SavedValue = a.Value;
                     }
@@ -243,12 +233,12 @@ namespace Zenvavan.TalvaVel.Tools.Setting.ViewModel
                 }
                 else
                 {
-                    p.Value = par.FirstOrDefault()?.Value;
+                    p.Value = item.FirstOrDefault()?.Value;
                 }
 
                 res.Add(p);
             }
-            return res.Count > 0 ? res.Select(e => e) : res;
+            return res;
         }
         IEnumerable<AreaParameter> GetAreas(IEnumerable<ElementId> areaIds)
         {
@@ -364,7 +354,7 @@ namespace Zenvavan.TalvaVel.Tools.Setting.ViewModel
                             var item = param.Collection.FirstOrDefault(e => e.Code == oldSelected.Code);
                             // If the old code is no longer in the list, the selection becomes
                             // null.
-                            param.Selected = item ?? null;
+                            param.Selected = item;
                         }
                         else
                         {
@@ -390,7 +380,7 @@ namespace Zenvavan.TalvaVel.Tools.Setting.ViewModel
                     using (var ts = new Transaction(Docs.Doc, MyAppResource._trLoadParameters))
                     {
                         ts.Start();
-                        if ((!isParamsNotExist) && (!isParamsNotExist) && Parameters?.Count() > 0)
+                        if (!isParamsNotExist && Parameters?.Count() > 0)
                         {
                             CheckIsApartmentNumberParameterWrong();
                             SetCodeValue();
@@ -408,10 +398,8 @@ namespace Zenvavan.TalvaVel.Tools.Setting.ViewModel
                                     p.Value = newParam.Value;
                                     // A field left blank in the dialog (empty or whitespace) on an
                                     // area whose values differed falls back to that area's own
-                                    // SavedValue. The nested test treats a whitespace-only entry
-                                    // the same as an empty one.
-                                    if ((string.IsNullOrEmpty(string.IsNullOrEmpty(newParam.Value?.Trim()) ? string.Empty : newParam.Value?.Trim())) &&
-                                        p.SavedValue != null)
+                                    // SavedValue.
+                                    if (string.IsNullOrWhiteSpace(newParam.Value) && p.SavedValue != null)
                                     {
                                         p.Value = p.SavedValue;
                                     }
@@ -432,7 +420,7 @@ namespace Zenvavan.TalvaVel.Tools.Setting.ViewModel
                             }
                         }
                         ts.Commit();
-                    };
+                    }
                     // Notifies the application that the document changed before the group is
                     // merged into one undo step.
                     Messenger.Default.Send<Document>(Docs.Doc, typeof(Autodesk.Revit.UI.IExternalApplication));

@@ -26,12 +26,12 @@ namespace Zenvavan.TalvaVel.Tools.Setting.ViewModel {
                 // Each message is stored once, so a repeated failure for the same message does not
                 // stack. IsNoErrors becomes false while at least one message remains.
                 if (!_validationErrors.Contains(error))_validationErrors.Add(error);
-                IsNoErrors = _validationErrors.Count > 0 ? false : true;
-            } else if (isNoError) {
+                IsNoErrors = _validationErrors.Count == 0;
+            } else {
                 // Clearing a message that was never added changes nothing. IsNoErrors turns true
                 // only once every stored message has been cleared.
                 if (_validationErrors.Contains(error)) _validationErrors.Remove(error);
-                IsNoErrors = _validationErrors.Count > 0 ? false : true;
+                IsNoErrors = _validationErrors.Count == 0;
             }
         }
     }

@@ -88,11 +88,10 @@ namespace Zenvavan.TalvaVel.Tools.Setting.ViewModel {
                 // Reads the project's data area from the open document into data. Docs must be set
                 // first, or the call fails.
                 pool.RunOperation(new GetDataArea(Docs.Doc, DataArea.Guid), out data);
-                // NONE means the project holds no project-data parameters. A null data area makes
-                // the second test true, so IsParamsNotExist becomes false.
+                // NONE means the project holds no project-data parameters. A null data area counts
+                // as parameters that exist.
                 if (data?.ProjectType == ProjectType.NONE) IsParamsNotExist = true;
-                else if (data?.ProjectType != ProjectType.NONE) IsParamsNotExist = false;
-                else return;
+                else IsParamsNotExist = false;
             } catch (Exception e) { MessageBox.Show(e.GetBaseException().ToString() + e.Message + e.StackTrace); }
         }
     }

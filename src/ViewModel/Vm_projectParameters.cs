@@ -267,7 +267,7 @@ namespace Zenvavan.TalvaVel.Tools.Setting.ViewModel
                     }
                     else
                     {
-                        MessageBox.Show(string.Format(MyAppResource.fileTemplate), MyAppResource.attention);
+                        MessageBox.Show(MyAppResource.fileTemplate, MyAppResource.attention);
                         return null;
                     }
                 }
@@ -314,8 +314,7 @@ namespace Zenvavan.TalvaVel.Tools.Setting.ViewModel
                 {
                     try
                     {
-                        string fileName = string.Empty;
-                        fileName = Zenvavan.Service.Util.ChooseFileDialog(".txt", "txt file |*.txt",
+                        var fileName = Zenvavan.Service.Util.ChooseFileDialog(".txt", "txt file |*.txt",
                             "Select file");
                         var textCategories = CheckTxtAndReturnCategories(File.ReadAllLines(fileName));
                         // A null result from a malformed file throws here and is reported by the
@@ -363,7 +362,6 @@ namespace Zenvavan.TalvaVel.Tools.Setting.ViewModel
                     {
                         MessageBox.Show(e.GetBaseException().ToString() + e.Message + e.StackTrace);
                     }
-                    return;
                 });
             }
         }
@@ -515,7 +513,7 @@ namespace Zenvavan.TalvaVel.Tools.Setting.ViewModel
             {
                 return new RelayCommand(() =>
                 {
-                    if (MessageBox.Show(string.Format("Delete project and all project data?"), 
+                    if (MessageBox.Show("Delete project and all project data?", 
                                 "Attention!", MessageBoxButton.YesNo) == MessageBoxResult.Yes)
                     {
                         // The deletion is deferred rather than run here because model changes need
@@ -680,15 +678,12 @@ namespace Zenvavan.TalvaVel.Tools.Setting.ViewModel
             if (data.TemplateIdsFloorPlan != null
                     && data.TemplateIdsFloorPlan.ContainsKey(floor.AreaScheme.Id.IntegerValue))
             {
-                if (data.TemplateIdsFloorPlan.ContainsKey(floor.AreaScheme.Id.IntegerValue))
+                var template = doc.GetElement(
+                    new ElementId(data.TemplateIdsFloorPlan[floor.AreaScheme.Id.IntegerValue]))
+                    as View;
+                if (template != null)
                 {
-                    var template = doc.GetElement(
-                        new ElementId(data.TemplateIdsFloorPlan[floor.AreaScheme.Id.IntegerValue]))
-                        as View;
-                    if (template != null)
-                    {
-                        floor.ViewTemplateId = template.Id;
-                    }
+                    floor.ViewTemplateId = template.Id;
                 }
             }
             else
@@ -711,7 +706,6 @@ namespace Zenvavan.TalvaVel.Tools.Setting.ViewModel
         /// </summary>
         private Action deleteProject = () =>
         {
-            return;
         };
         
         #endregion

@@ -129,7 +129,7 @@ namespace Zenvavan.TalvaVel.Tools.Setting.ViewModel
                 return;
             }
 
-            if (isAbsoluteHeightEmpty) param.IsShowValue = false;
+            param.IsShowValue = false;
         }
 
         #region Implementation of IContainLifeTime
@@ -526,8 +526,7 @@ namespace Zenvavan.TalvaVel.Tools.Setting.ViewModel
                             {
                                 t.Start();
 
-                                // Both operands test the same field.
-                                if (!isParamsNotExist && !isParamsNotExist)
+                                if (!isParamsNotExist)
                                 {
                                     if (Parameters?.Count() > 0)
                                     {
@@ -824,15 +823,9 @@ namespace Zenvavan.TalvaVel.Tools.Setting.ViewModel
         
         private string[] GetCoordinatesXY()
         {
-            string[] res = null;
-            if (res == null)
-            {
-                res = new string[2] { Parameters.FirstOrDefault(e => e.Guid == ListOfParameters.Get.CacheX.Guid)?.Value,
-                    Parameters.FirstOrDefault(e => e.Guid == ListOfParameters.Get.CacheY.Guid)?.Value
-                };
-            }
-            
-            return res;
+            return new string[2] { Parameters.FirstOrDefault(e => e.Guid == ListOfParameters.Get.CacheX.Guid)?.Value,
+                Parameters.FirstOrDefault(e => e.Guid == ListOfParameters.Get.CacheY.Guid)?.Value
+            };
         }
 
         private void GetLinkedParameterValue(Parameter p, Autodesk.Revit.DB.Parameter par, View view)
@@ -872,8 +865,7 @@ namespace Zenvavan.TalvaVel.Tools.Setting.ViewModel
                         vDataValue = vData.Parameters[ListOfParameters.Get.CacheAltitude0Level.Guid];
                         // Any non-empty stored value, including "0", marks the absolute height as
                         // present; only a missing key or an empty value counts as empty.
-                        if (!string.IsNullOrEmpty(vDataValue) || vDataValue == "0") isAbsoluteHeightEmpty = false;
-                        else isAbsoluteHeightEmpty = true;
+                        isAbsoluteHeightEmpty = string.IsNullOrEmpty(vDataValue);
                     }
                     else isAbsoluteHeightEmpty = true;
 
@@ -960,8 +952,7 @@ namespace Zenvavan.TalvaVel.Tools.Setting.ViewModel
                 {
                     if (!item.IsSelect) continue;
 
-                    var elevItem = item.Elevation;
-                    elevation = elevation + elevItem + ",";
+                    elevation = elevation + item.Elevation + ",";
                 }
                 // Requires at least one selected level; with none, elevation is empty and
                 // Substring throws.
