@@ -11,12 +11,12 @@ namespace Zenvavan.TalvaVel.Tools.Setting.Cmd {
 
         private readonly Document doc;
         private readonly ViewPlan plan;
-        private readonly double absLevelTimes10;
+        private readonly double baseElevationMm;
 
-        public GetAbsoluteHeight(Document doc, ViewPlan plan, double absLevelTimes10) {
+        public GetAbsoluteHeight(Document doc, ViewPlan plan, double baseElevationMm) {
             this.doc = doc;
             this.plan = plan;
-            this.absLevelTimes10 = absLevelTimes10;
+            this.baseElevationMm = baseElevationMm;
         }
 
         public Status Set(out string param) {
@@ -24,10 +24,10 @@ namespace Zenvavan.TalvaVel.Tools.Setting.Cmd {
             Level lev = plan.GenLevel;
             double elev = lev.get_Parameter(BuiltInParameter.LEVEL_ELEV).AsDouble();
 
-            // absLevelTimes10 is divided by 1000 and added to the level elevation after FootToMm,
+            // baseElevationMm is divided by 1000 and added to the level elevation after FootToMm,
             // also divided by 1000. For example, 12345 with an elevation converting to 3000 gives
             // 15.345.
-            double ar = absLevelTimes10 / 1000.0 + FootToMm(elev) / 1000.0;
+            double ar = baseElevationMm / 1000.0 + FootToMm(elev) / 1000.0;
             // "N2" rounds to two decimals and inserts invariant group separators. 15.345
             // becomes "15.35".
             string sR = ar.ToString("N2", System.Globalization.CultureInfo.InvariantCulture);

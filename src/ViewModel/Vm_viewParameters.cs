@@ -329,7 +329,7 @@ namespace Zenvavan.TalvaVel.Tools.Setting.ViewModel
                                 if (numbers.Count() > 1 && numbers.Last() == ',')
                                     numbers = numbers.Substring(0, numbers.Length-1);
                                 typParam.Value = numbers;
-                                SetTipElevation(param);
+                                SetTypicalElevation(param);
                             }
 
                         }
@@ -347,7 +347,7 @@ namespace Zenvavan.TalvaVel.Tools.Setting.ViewModel
                             var editedLevel = levels.FirstOrDefault(e => !e.IsEdited);
                             editedLevel.NameAreaPlan = nameParam.Value;
 
-                            SetTipElevation(param);
+                            SetTypicalElevation(param);
                         }
                     }
                     catch (Exception e)
@@ -942,7 +942,7 @@ namespace Zenvavan.TalvaVel.Tools.Setting.ViewModel
         /// For these two project types the floor-elevation parameter receives the elevations of all
         /// selected levels joined by commas, for example "0.00,3.20,6.40".
         /// </summary>
-        private void SetTipElevation(Parameter pFloorElev)
+        private void SetTypicalElevation(Parameter pFloorElev)
         {
             if (data.ProjectType == ProjectType.RVM || data.ProjectType == ProjectType.Arad)
             {
