@@ -28,15 +28,10 @@ namespace Zenvavan.TalvaVel.Tools.Setting.Cmd {
             // also divided by 1000. For example, 12345 with an elevation converting to 3000 gives
             // 15.345.
             double ar = baseElevationMm / 1000.0 + FootToMm(elev) / 1000.0;
-            // "N2" rounds to two decimals and inserts invariant group separators. 15.345
-            // becomes "15.35".
+            // "N2" rounds to two decimals with a "." and inserts invariant group separators, which
+            // are removed. 15.345 becomes "15.35" and 1234.5 becomes "1234.50".
             string sR = ar.ToString("N2", System.Globalization.CultureInfo.InvariantCulture);
-            // The last three characters are the decimal separator and two digits. Splitting there
-            // makes the output use "." regardless of culture.
-            string sPart1 = sR.Substring(0, sR.Length - 3);
-            string sPart2 = sR.Substring(sR.Length - 2, 2);
-            // Group separators are removed. For example, "1,234.50" becomes "1234.50".
-            param = $"{sPart1}.{sPart2}".Replace(",", string.Empty);
+            param = sR.Replace(",", string.Empty);
             return Status.Run();
         }
 

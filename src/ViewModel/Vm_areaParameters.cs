@@ -269,15 +269,9 @@ namespace Zenvavan.TalvaVel.Tools.Setting.ViewModel
                     var val = Util.FootToMm(par.AsDouble()) * 0.001;
                     var str = val.ToString("N2", System.Globalization.CultureInfo.InvariantCulture);
 
-                    // Formatted invariantly, then rebuilt with a '.' decimal separator and the
-                    // group separators stripped. Example: 12.3456 m formats as "12.35" and stays
-                    // "12.35"; "1,234.57" becomes "1234.57" in any culture. This assumes "N2"
-                    // always ends in a separator plus two digits.
-                    var first = str.Substring(0, str.Length - 3);
-                    var end = str.Substring(str.Length - 2);
-
-                    p.Value = first + "." + end;
-                    p.Value = p.Value.Replace(",", string.Empty);
+                    // Formatted invariantly, so the decimal mark is '.', and the group separators
+                    // are stripped. Example: 12.3456 m gives "12.35"; 1234.567 m gives "1234.57".
+                    p.Value = str.Replace(",", string.Empty);
                 }
                 else if (p.Guid == ListOfParameters.Get.RoomArea.Guid)
                 {
@@ -287,11 +281,7 @@ namespace Zenvavan.TalvaVel.Tools.Setting.ViewModel
                     var val = par.AsDouble() * 0.092903;
                     var str = val.ToString("N2", System.Globalization.CultureInfo.InvariantCulture);
 
-                    var first = str.Substring(0, str.Length - 3);
-                    var end = str.Substring(str.Length - 2);
-
-                    p.Value = first + "." + end;
-                    p.Value = p.Value.Replace(",", string.Empty);
+                    p.Value = str.Replace(",", string.Empty);
                 }
                 else if (type == ParameterType.Length || type == ParameterType.Area || type == ParameterType.Volume)
                 {

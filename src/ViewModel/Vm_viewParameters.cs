@@ -840,17 +840,12 @@ namespace Zenvavan.TalvaVel.Tools.Setting.ViewModel
                     if (typical == null)
                     {
                         parType = ParameterType.Number;
-                        // Feet are converted to millimetres and then to metres, and the invariant
-                        // "N2" text is rebuilt with a dot as the decimal mark and group separators
-                        // dropped; 12.345 m becomes "12.35", and 1234.5 m becomes "1234.50".
+                        // Feet are converted to millimetres and then to metres; the invariant "N2"
+                        // text has a dot as the decimal mark and its group separators are dropped,
+                        // so 12.345 m becomes "12.35", and 1234.5 m becomes "1234.50".
                         var mm = Util.FootToMm(par.AsDouble()) * 0.001;
                         var str = mm.ToString("N2", CultureInfo.InvariantCulture);
-                        // The last three characters of the "N2" string are the decimal separator
-                        // and two digits, so they are split off here and rejoined with a dot.
-                        var value = str.Substring(0, str.Length - 3);
-                        str = str.Substring(str.Length - 2);
-                        value = value + "." + str;
-                        p.Value = value.Replace(",", string.Empty);
+                        p.Value = str.Replace(",", string.Empty);
                     }
                     else p.GetStringValue(view.get_Parameter(BuiltInParameter.VIEW_DETAIL_LEVEL));
                 }
